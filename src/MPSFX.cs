@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class MPSFX : MonoBehaviour
+{
+    public AudioSource[] Sounds;
+
+    public void PlaySoundId(int id)
+    {
+        Sounds[id].Play();
+    }
+}
