@@ -20,6 +20,8 @@ public class CameraManager : MonoBehaviour
     public void Teleport(Vector2 to)
     {
         Camera.main.transform.position = (Vector3)to + new Vector3(0, CamVertOffset, -10);
+        truePosition = Camera.main.transform.position;
+        targetPosition = to;
     }
 
     public void ApplyShake(float intensity)
