@@ -110,16 +110,20 @@ public class MultiplayerTests : IDisposable
             Assert.Equal("other", remote.GetComponent<PlayerAnimator>().nameLabel.text);
             Assert.Equal(new Vector3(2, 0), remote.position);
             Assert.StartsWith("Connected: True\nConnected clients: 1", Multiplayer.instance.dbg.text);
-            other.Send(Prefixed(State(3, 0, 0, 0, 0, 1)));
+            Color color = remote.GetChild(0).GetComponent<SpriteRenderer>().color;
+            Assert.NotEqual(new Color(1, 1, 1), color);
+            other.Send(Prefixed(State(3, 0, 1, 0, 0, 1)));
             FramesUntil(() => remote.position.x > 2);
             Assert.True(remote.position.x < 3);
             Assert.True(remote.GetComponent<MPSFX>().Sounds[0].isPlaying);
             Engine.Frame(0.1f);
             Assert.Equal(new Vector3(3, 0), remote.position);
+            Assert.True(remote.GetChild(0).localScale.y > 1); //falls with Gravity while airborne
 
             other.Send(Prefixed([0x7d, .. BitConverter.GetBytes(3f), .. BitConverter.GetBytes(-11f)]));
             FramesUntil(() => !remote.gameObject.activeSelf);
             Assert.True(remote.GetComponent<MPSFX>().Sounds[2].isPlaying);
+            Assert.Equal(color, GameManager.instance.Effects[1].transform.GetChild(0).GetComponent<ParticleSystem>().main.startColor);
             other.Send(Prefixed(State(9, 0, 0, 0, 0, 0)));
             FramesUntil(() => remote.gameObject.activeSelf);
             Engine.Frame();
@@ -128,6 +132,8 @@ public class MultiplayerTests : IDisposable
             other.Dispose();
             FramesUntil(() => MPRenderer.ClientCount == 0);
             Assert.Equal(0, scene.remotePlayers.childCount);
+            Engine.Quit();
+            Assert.False(Multiplayer.instance.Connected);
         }
         finally
         {
@@ -148,7 +154,7 @@ public class MultiplayerTests : IDisposable
 
             server.Send([.. BitConverter.GetBytes(1000), 0xca]);
             FramesUntil(() => Logged().Contains("invalid length 1000"));
-            server.Send([.. BitConverter.GetBytes(8), 0xca, 1, (byte)'x', 4, .. Encoding.UTF8.GetBytes("Xena")]);
+            server.Send([.. BitConverter.GetBytes(12), 0xcf, .. BitConverter.GetBytes(1), 1, (byte)'x', 4, .. Encoding.UTF8.GetBytes("Xena")]);
             FramesUntil(() => Multiplayer.clientNames.ContainsKey("x"));
             Assert.Equal("Xena", Multiplayer.clientNames["x"]);
             Multiplayer.clientNames.Remove("x");
