@@ -91,9 +91,7 @@ public class Server
             case 0xcd: //user name
                 peer.name = Encoding.UTF8.GetString(message, 2, message[1]);
                 peer.ident = Guid.NewGuid().ToString();
-                Peer[] others;
-                lock (peers)
-                    others = peers.Where(p => p != peer && p.ident != null).ToArray();
+                Peer[] others = Others(peer);
                 Send(peer, [0xcf, .. BitConverter.GetBytes(others.Length), .. others.SelectMany(p => Text(p.ident).Concat(Text(p.name)))]);
                 SendOthers(peer, [0xca, .. Text(peer.ident), .. Text(peer.name)]);
                 break;
@@ -114,12 +112,16 @@ public class Server
         return [(byte)bytes.Length, .. bytes];
     }
 
+    // The named players besides this one.
+    Peer[] Others(Peer from)
+    {
+        lock (peers)
+            return peers.Where(p => p != from && p.ident != null).ToArray();
+    }
+
     void SendOthers(Peer from, byte[] message)
     {
-        Peer[] others;
-        lock (peers)
-            others = peers.Where(p => p != from && p.ident != null).ToArray();
-        foreach (Peer peer in others)
+        foreach (Peer peer in Others(from))
             Send(peer, message);
     }
 
