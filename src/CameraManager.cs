@@ -44,7 +44,7 @@ public class CameraManager : MonoBehaviour
         float dist = (truePosition - target).magnitude;
 
         truePosition = Vector3.Lerp(truePosition, target, Time.deltaTime * CamSpeed*dist);
-        target = truePosition + (Vector3)new Vector2(Random.Range(0.0f, 1.0f), Random.Range(0.0f, 1.0f)).normalized * CurrentShake;
+        target = truePosition + (Vector3)new Vector2(Random.Range(-1.0f, 1.0f), Random.Range(-1.0f, 1.0f)).normalized * CurrentShake;
 
         float pixelToUnit = 64;
 

@@ -22,6 +22,7 @@ public class Multiplayer : MonoBehaviour
     private TcpClient client;
     private NetworkStream stream;
     private byte[] buffer = new byte[8192]; // A buffer for receiving incoming data
+    private List<byte> pending = new List<byte>(); // received bytes that don't make a whole message yet
     private bool _connected = false;
     readonly ConcurrentQueue<byte[]> receivedMessages = new ConcurrentQueue<byte[]>();
     private bool _ready = false;
@@ -119,7 +120,7 @@ public class Multiplayer : MonoBehaviour
                             List<byte> sendBuff = new List<byte>();
                             string user = System.Environment.UserName;
                             sendBuff.Add(0xcd);
-                            sendBuff.Add((byte)user.Length);
+                            sendBuff.Add((byte)Encoding.UTF8.GetByteCount(user));
                             sendBuff.AddRange(Encoding.UTF8.GetBytes(user));
                             sendBuff.Insert(0, (byte)sendBuff.Count);
                             SendMessageToServer(sendBuff.ToArray());
@@ -241,6 +242,7 @@ public class Multiplayer : MonoBehaviour
         }
         catch (Exception ex)
         {
+            client.Close();
             Debug.LogError("Exception: " + ex.Message);
         }
     }
@@ -270,8 +272,18 @@ public class Multiplayer : MonoBehaviour
                     return;
                 }
 
-                byte[] receivedData = new byte[bytesRead];
-                Buffer.BlockCopy(buffer, 0, receivedData, 0, bytesRead);
+                pending.AddRange(new ArraySegment<byte>(buffer, 0, bytesRead));
+                int whole = 0; //hand on only whole messages; the rest waits for the next read
+                while (pending.Count - whole >= 4)
+                {
+                    int length = BitConverter.ToInt32(pending.GetRange(whole, 4).ToArray());
+                    if (length < 0) whole = pending.Count; //Update skips it
+                    else if (pending.Count - whole - 4 >= length) whole += 4 + length;
+                    else break;
+                }
+                if (whole == 0) continue;
+                byte[] receivedData = pending.GetRange(0, whole).ToArray();
+                pending.RemoveRange(0, whole);
                 receivedMessages.Enqueue(receivedData);
             }
         }

@@ -68,7 +68,9 @@ public class JobTests
         CameraManager.instance.ApplyShake(1);
         Engine.Frame();
         Assert.InRange((view.position - new Vector3(-3, 1.5f, -10)).magnitude, 0.5f, 1.1f);
-        Frames(60);
+        var shakes = Enumerable.Range(0, 20).Select(_ => { Engine.Frame(); return view.position - new Vector3(-3, 1.5f, -10); }).ToList();
+        Assert.True(shakes.Min(s => s.x) < 0 && shakes.Max(s => s.x) > 0 && shakes.Min(s => s.y) < 0 && shakes.Max(s => s.y) > 0); //around the centre
+        Frames(40);
         Assert.Equal(new Vector3(-3, 1.5f, -10), view.position);
     }
 

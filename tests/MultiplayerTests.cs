@@ -142,7 +142,7 @@ public class MultiplayerTests : IDisposable
     }
 
     [Fact]
-    public void ARefusalClosesTheConnectionAndABadLengthIsSkipped()
+    public void ARefusalClosesTheConnectionABadLengthIsSkippedAndASplitMessageJoined()
     {
         var listener = new TcpListener(IPAddress.Loopback, 6062);
         listener.Start();
@@ -152,9 +152,14 @@ public class MultiplayerTests : IDisposable
             using var server = new Peer(listener.AcceptTcpClient());
             FramesUntil(() => Multiplayer.instance.Connected);
 
-            server.Send([.. BitConverter.GetBytes(1000), 0xca]);
-            FramesUntil(() => Logged().Contains("invalid length 1000"));
-            server.Send([.. BitConverter.GetBytes(12), 0xcf, .. BitConverter.GetBytes(1), 1, (byte)'x', 4, .. Encoding.UTF8.GetBytes("Xena")]);
+            server.Send([.. BitConverter.GetBytes(-1), 0xca]);
+            FramesUntil(() => Logged().Contains("invalid length -1"));
+            byte[] names = [.. BitConverter.GetBytes(12), 0xcf, .. BitConverter.GetBytes(1), 1, (byte)'x', 4, .. Encoding.UTF8.GetBytes("Xena")];
+            server.client.NoDelay = true;
+            server.Send(names[..7]); //one message over two reads
+            for (int i = 0; i < 20; i++, Thread.Sleep(5))
+                Engine.Frame();
+            server.Send(names[7..]);
             FramesUntil(() => Multiplayer.clientNames.ContainsKey("x"));
             Assert.Equal("Xena", Multiplayer.clientNames["x"]);
             Multiplayer.clientNames.Remove("x");
