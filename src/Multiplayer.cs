@@ -94,10 +94,10 @@ public class Multiplayer : MonoBehaviour
 
         while (receivedMessages.TryDequeue(out byte[] data))
         {
-            IEnumerator backerStackLolProg = data.GetEnumerator();
-            while (backerStackLolProg.MoveNext())
+            IEnumerator enumerator = data.GetEnumerator();
+            while (enumerator.MoveNext())
             {
-                int length = BitConverter.ToInt32(GetRangeFromEnumeratorInclusive(ref backerStackLolProg, 4));
+                int length = BitConverter.ToInt32(GetRangeFromEnumeratorInclusive(ref enumerator, 4));
                 if (length < 0 || length > data.Length)
                 {
                     Debug.LogWarning("Received message with invalid length " + length + ".");
@@ -105,7 +105,7 @@ public class Multiplayer : MonoBehaviour
                 }
                 try
                 {
-                    byte[] msg = GetRangeFromEnumerator(ref backerStackLolProg, length);
+                    byte[] msg = GetRangeFromEnumerator(ref enumerator, length);
                     switch (msg[0])
                     {
                         case 0: //disconnecting
@@ -127,10 +127,10 @@ public class Multiplayer : MonoBehaviour
                             break;
                         case 0xcf: //successful configuration & username set
                             Debug.Log("Successfully connected!");
-                            int length_ = BitConverter.ToInt32(GetRange(ref msg, 1, 4));
-                            Debug.Log("Received " + length_ + " connected " + (length_ == 1 ? "username." : "usernames."));
+                            int nameCount = BitConverter.ToInt32(GetRange(ref msg, 1, 4));
+                            Debug.Log("Received " + nameCount + " connected " + (nameCount == 1 ? "username." : "usernames."));
                             int pos = 0;
-                            for (int i = 0; i < length_; i++)
+                            for (int i = 0; i < nameCount; i++)
                             {
 
                                 byte idLen = msg[pos + 5];
@@ -145,32 +145,32 @@ public class Multiplayer : MonoBehaviour
                             break;
                         case 0xca: //new username
                             Debug.Log("Received a new connected username.");
-                            byte idLen__ = msg[1];
-                            string ident__ = Encoding.UTF8.GetString(GetRange(ref msg, 2, 1 + idLen__));
-                            int nameStart_ = 2 + idLen__;
-                            byte nameLen_ = msg[nameStart_];
-                            string name_ = Encoding.UTF8.GetString(GetRange(ref msg, nameStart_ + 1, nameStart_ + nameLen_));
-                            clientNames.TryAdd(ident__, name_);
+                            byte newIdLen = msg[1];
+                            string newIdent = Encoding.UTF8.GetString(GetRange(ref msg, 2, 1 + newIdLen));
+                            int newNameStart = 2 + newIdLen;
+                            byte newNameLen = msg[newNameStart];
+                            string newName = Encoding.UTF8.GetString(GetRange(ref msg, newNameStart + 1, newNameStart + newNameLen));
+                            clientNames.TryAdd(newIdent, newName);
                             _ready = true;
                             break;
                         case 0x4d: //Remove client
-                            int idLen___ = msg[1];
-                            string ident___ = Encoding.UTF8.GetString(GetRange(ref msg, 2, idLen___ + 1));
-                            Debug.Log("Client ID " + ident___ + " disconnected.");
-                            clientNames.Remove(ident___);
-                            MPRenderer.RemoveClient(ident___);
+                            int removedIdLen = msg[1];
+                            string removedIdent = Encoding.UTF8.GetString(GetRange(ref msg, 2, removedIdLen + 1));
+                            Debug.Log("Client ID " + removedIdent + " disconnected.");
+                            clientNames.Remove(removedIdent);
+                            MPRenderer.RemoveClient(removedIdent);
                             break;
                         case 0x3d: //write player data
-                            int idLen____ = msg[1];
-                            string ident____ = Encoding.UTF8.GetString(GetRange(ref msg, 2, idLen____ + 1));
-                            float x = BitConverter.ToSingle(GetRange(ref msg, idLen____ + 2, idLen____ + 5));
-                            float y = BitConverter.ToSingle(GetRange(ref msg, idLen____ + 6, idLen____ + 9));
-                            float vy = BitConverter.ToSingle(GetRange(ref msg, idLen____ + 10, idLen____ + 13));
-                            bool airborne = (msg[idLen____ + 14] == 1);
-                            bool landed = (msg[idLen____ + 15] == 1);
-                            bool emoted = (msg[idLen____ + 16] == 1);
-                            bool jumped = (msg[idLen____ + 17] == 1);
-                            MPRenderer.WriteData(ident____, new MPData
+                            int playerIdLen = msg[1];
+                            string playerIdent = Encoding.UTF8.GetString(GetRange(ref msg, 2, playerIdLen + 1));
+                            float x = BitConverter.ToSingle(GetRange(ref msg, playerIdLen + 2, playerIdLen + 5));
+                            float y = BitConverter.ToSingle(GetRange(ref msg, playerIdLen + 6, playerIdLen + 9));
+                            float vy = BitConverter.ToSingle(GetRange(ref msg, playerIdLen + 10, playerIdLen + 13));
+                            bool airborne = (msg[playerIdLen + 14] == 1);
+                            bool landed = (msg[playerIdLen + 15] == 1);
+                            bool emoted = (msg[playerIdLen + 16] == 1);
+                            bool jumped = (msg[playerIdLen + 17] == 1);
+                            MPRenderer.WriteData(playerIdent, new MPData
                             {
                                 position = new Vector2(x, y),
                                 velocityY = vy,
@@ -181,11 +181,11 @@ public class Multiplayer : MonoBehaviour
                             });
                             break;
                         case 0x3f: //player dies
-                            int idLen_____ = msg[1];
-                            string ident_____ = Encoding.UTF8.GetString(GetRange(ref msg, 2, idLen_____ + 1));
-                            float x_____ = BitConverter.ToSingle(GetRange(ref msg, idLen_____ + 2, idLen_____ + 5));
-                            float y_____ = BitConverter.ToSingle(GetRange(ref msg, idLen_____ + 6, idLen_____ + 9));
-                            MPRenderer.KillPlayer(ident_____, x_____, y_____);
+                            int deadIdLen = msg[1];
+                            string deadIdent = Encoding.UTF8.GetString(GetRange(ref msg, 2, deadIdLen + 1));
+                            float deadX = BitConverter.ToSingle(GetRange(ref msg, deadIdLen + 2, deadIdLen + 5));
+                            float deadY = BitConverter.ToSingle(GetRange(ref msg, deadIdLen + 6, deadIdLen + 9));
+                            MPRenderer.KillPlayer(deadIdent, deadX, deadY);
                             break;
                         default:
                             break;
