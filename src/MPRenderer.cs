@@ -63,14 +63,14 @@ public class MPRenderer : MonoBehaviour
             GameObject client = clients[ident];
             client.SetActive(false);
             GameObject effect = GameManager.instance.Effects[1]; //die effect
-            Color cnvCol = client.transform.GetChild(0).GetComponent<SpriteRenderer>().color;
+            Color clientColor = client.transform.GetChild(0).GetComponent<SpriteRenderer>().color;
             ParticleSystem.MainModule psm = effect.transform.GetChild(0).GetComponent<ParticleSystem>().main;
-            psm.startColor = cnvCol;
+            psm.startColor = clientColor;
 
-            GameObject cnvEffect = Instantiate(effect);
-            cnvEffect.transform.position = new Vector2(x, y);
+            GameObject effectInstance = Instantiate(effect);
+            effectInstance.transform.position = new Vector2(x, y);
             client.GetComponent<MPSFX>().PlaySoundId(2); //die sound
-            Destroy(cnvEffect, 2);
+            Destroy(effectInstance, 2);
         }
     }
 
