@@ -87,22 +87,22 @@ public static class Essentials
 
         public static float InSine(float t)
         {
-            return 1 - (float)Mathf.Cos((t * 3.14159274f) / 2);
+            return 1 - Mathf.Cos((t * Mathf.PI) / 2);
         }
 
         public static float OutSine(float t)
         {
-            return (float)Mathf.Sin((t * 3.14159274f) / 2);
+            return Mathf.Sin((t * Mathf.PI) / 2);
         }
 
         public static float InOutSine(float t)
         {
-            return ((float)Mathf.Cos(t * 3.14159274f) - 1) / -2;
+            return (Mathf.Cos(t * Mathf.PI) - 1) / -2;
         }
 
         public static float InExpo(float t)
         {
-            return (float)Mathf.Pow(2, 10 * (t - 1));
+            return Mathf.Pow(2, 10 * (t - 1));
         }
 
         public static float OutExpo(float t)
@@ -120,7 +120,7 @@ public static class Essentials
 
         public static float InCirc(float t)
         {
-            return -((float)Mathf.Sqrt(1f - t * t) - 1f);
+            return -(Mathf.Sqrt(1f - t * t) - 1f);
         }
 
         public static float OutCirc(float t)
@@ -144,7 +144,7 @@ public static class Essentials
         public static float OutElastic(float t)
         {
             float amplitude = 0.30f;
-            return ((float)Mathf.Pow(2, -10 * t) * ((float)Mathf.Sin((t - amplitude / 4) * 6.28318548f / amplitude))) + 1;
+            return (Mathf.Pow(2, -10 * t) * (Mathf.Sin((t - amplitude / 4) * 6.28318548f / amplitude))) + 1;
         }
 
         public static float InOutElastic(float t)

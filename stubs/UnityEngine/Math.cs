@@ -95,7 +95,8 @@ namespace UnityEngine
 
     public static class Mathf
     {
-        public const float Deg2Rad = System.MathF.PI / 180;
+        public const float PI = System.MathF.PI;
+        public const float Deg2Rad = PI / 180;
 
         public static float Pow(float f, float p) => System.MathF.Pow(f, p);
         public static float Sin(float f) => System.MathF.Sin(f);
