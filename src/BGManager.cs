@@ -32,7 +32,7 @@ public class BGManager : MonoBehaviour
 
     void Update()
     {
-        float aspectRatio = (float)Camera.main.pixelWidth / (float)Camera.main.pixelHeight;
+        float aspectRatio = (float)Camera.main.pixelWidth / Camera.main.pixelHeight;
 
         if (aspectRatio != lastAspect)
         {
